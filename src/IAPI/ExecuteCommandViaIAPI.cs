@@ -5,7 +5,6 @@ using ServiceUtilities;
 using System;
 using System.Reflection;
 using System.Threading;
-using Util = ServiceUtilities.Util;
 
 namespace Scenarios.IAPI
 {

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using System;
 using System.Reflection;
 using System.Threading;
-using Util = ServiceUtilities.Util;
 using NameValueExtensions = ServiceUtilities.NameValueExtensions;
 using Globals = ServiceUtilities.Globals;
 using IAPI.Director;

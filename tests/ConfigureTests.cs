@@ -1,0 +1,81 @@
+using System;
+using System.Linq;
+using Common;
+using Xunit;
+
+namespace Scenarios.Tests
+{
+	/// <summary>
+	/// Configure's failure paths of the integration-API and retail scenarios: it returns false and
+	/// logs the reason, before anything is sent.
+	/// </summary>
+	public class ConfigureTests
+	{
+		private const string Url = "iapiurl=http://127.0.0.1:9/iapi";
+		private const string Retail = "apiurl=http://127.0.0.1:9/retail username=u password=p";
+
+		private static NameValue[] Parameters(string line)
+		{
+			return line.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+				.Select(a => a.Split('=', 2))
+				.Select(p => new NameValue { Name = p[0], Value = p[1] })
+				.ToArray();
+		}
+
+		private static bool Configure(string scenario, string line)
+		{
+			var runnable = (IRunnable)Activator.CreateInstance(typeof(Util).Assembly.GetType("Scenarios." + scenario, true));
+			return runnable.Configure(Parameters(line));
+		}
+
+		[Theory]
+		[InlineData("IAPI.ListCardsViaIAPI", Url + " userName=u password=p", "sessionToken")]
+		[InlineData("IAPI.ListRacesWithCardIdsViaIAPI", Url, "url")]
+		[InlineData("IAPI.GetProbablesWithPoolIdsViaIAPI", Url, "url")]
+		[InlineData("IAPI.LogonViaIAPI", Url + " sessionToken=t username=u", "integrationPartnerId")]
+		[InlineData("IAPI.PlacePoolBetViaIAPI", Url + " sessionToken=t placePoolBet=true", "requestItem")]
+		[InlineData("IAPI.PlacePoolBetViaIAPI", Url + " sessionToken=t placePoolBet=false", "cancelPoolBet")]
+		[InlineData("IAPI.PlaceOrdersViaIAPI", Url + " sessionToken=t channelInformation=c orderitem=[]", "currency")]
+		[InlineData("IAPI.ChangeOrdersViaIAPI", Url + " sessionToken=t orderitem={}", "currency")]
+		[InlineData("IAPI.CancelOrdersViaIAPI", Url + " orderitem=1", "sessionToken")]
+		[InlineData("IAPI.GetOrderDetailsViaIAPI", Url + " sessionToken=t", "orderitem")]
+		[InlineData("IAPI.ListOrdersChangedSinceViaIAPI", Url + " sessionToken=t", "orderitem")]
+		[InlineData("IAPI.GetExchangePricesViaIAPI", "requestItem={}", "iapiurl")]
+		[InlineData("IAPI.LodgeFundsViaIAPI", Url + " sessionToken=t", "requestItem")]
+		[InlineData("IAPI.PlaceMultipleBetsViaIAPI", Url + " orderitem={}", "sessionToken")]
+		[InlineData("IAPI.RequestMultipleBetsQuotationViaIAPI", Url + " sessionToken=t", "orderitem")]
+		[InlineData("IAPI.GetMultipleBetDetailsViaIAPI", Url + " sessionToken=t", "orderId")]
+		[InlineData("RetailAPI.PlaceOrdersViaAPI", "apiurl=http://127.0.0.1:9/retail username=u orderitem=[]", "password")]
+		[InlineData("RetailAPI.ChangeOrdersViaAPI", "username=u password=p orderitem={}", "apiurl")]
+		[InlineData("RetailAPI.CancelOrdersViaAPI", Retail, "orderitem")]
+		public void MissingRequiredParameterFailsConfigureNamingIt(string scenario, string line, string missing)
+		{
+			Assert.False(Configure(scenario, line));
+			Assert.Contains(LogCapture.Events(), e => e.RenderedMessage.EndsWith("Parameter Format Error - Check Inputs")
+				&& e.ExceptionObject != null && e.ExceptionObject.Message.Contains("'" + missing + "'"));
+		}
+
+		[Theory]
+		[InlineData("IAPI.CancelOrdersViaIAPI", Url + " sessionToken=t orderitem=12x")]
+		[InlineData("IAPI.GetOrderDetailsViaIAPI", Url + " sessionToken=t orderitem=x")]
+		[InlineData("IAPI.ListOrdersChangedSinceViaIAPI", Url + " sessionToken=t orderitem=1.5")]
+		[InlineData("IAPI.GetMultipleBetDetailsViaIAPI", Url + " sessionToken=t orderId=x")]
+		[InlineData("IAPI.ChangeOrdersViaIAPI", Url + " sessionToken=t currency=GBP orderitem={\"OrderId\":")]
+		[InlineData("IAPI.PlaceOrdersViaIAPI", Url + " sessionToken=t currency=GBP channelInformation=c orderitem={\"SelectionId\":1}")]
+		[InlineData("IAPI.PlaceMultipleBetsViaIAPI", Url + " sessionToken=t orderitem=null")]
+		[InlineData("IAPI.GetExchangePricesViaIAPI", Url + " requestItem={\"marketIds\":[1]}")]
+		[InlineData("IAPI.LodgeFundsViaIAPI", Url + " sessionToken=t requestItem=[1]")]
+		[InlineData("IAPI.PlacePoolBetViaIAPI", Url + " sessionToken=t placePoolBet=yes cancelPoolBet=false")]
+		[InlineData("IAPI.PlacePoolBetViaIAPI", Url + " sessionToken=t placePoolBet=false cancelPoolBet=true cancelPoolBetsSleepS=soon")]
+		[InlineData("IAPI.LogonViaIAPI", Url + " sessionToken=t username=u integrationPartnerId=1 useRunTimeFeedInformation=maybe")]
+		[InlineData("IAPI.LogonViaIAPI", Url + " sessionToken=t username=u integrationPartnerId=one")]
+		[InlineData("RetailAPI.PlaceOrdersViaAPI", Retail + " orderitem=[{\"marketId\":\"1\",\"selectionId\":\"2\",\"bettingType\":\"Exotic\",\"buyOrSell\":\"Buy\"}]")]
+		[InlineData("RetailAPI.PlaceOrdersViaAPI", Retail + " orderitem=[{\"marketId\":\"m1\",\"selectionId\":\"2\",\"bettingType\":\"Win\",\"buyOrSell\":\"Buy\"}]")]
+		[InlineData("RetailAPI.ChangeOrdersViaAPI", Retail + " orderitem=[]")]
+		[InlineData("RetailAPI.CancelOrdersViaAPI", Retail + " orderitem={\"OrderId\":1}")]
+		public void MalformedValueFailsConfigure(string scenario, string line)
+		{
+			Assert.False(Configure(scenario, line));
+		}
+	}
+}
