@@ -1,6 +1,3 @@
-using System;
-using System.Linq;
-using Common;
 using Xunit;
 
 namespace Scenarios.Tests
@@ -14,18 +11,9 @@ namespace Scenarios.Tests
 		private const string Url = "iapiurl=http://127.0.0.1:9/iapi";
 		private const string Retail = "apiurl=http://127.0.0.1:9/retail username=u password=p";
 
-		private static NameValue[] Parameters(string line)
-		{
-			return line.Split(' ', StringSplitOptions.RemoveEmptyEntries)
-				.Select(a => a.Split('=', 2))
-				.Select(p => new NameValue { Name = p[0], Value = p[1] })
-				.ToArray();
-		}
-
 		private static bool Configure(string scenario, string line)
 		{
-			var runnable = (IRunnable)Activator.CreateInstance(typeof(Util).Assembly.GetType("Scenarios." + scenario, true));
-			return runnable.Configure(Parameters(line));
+			return ExchangeFixture.Create(scenario).Configure(ExchangeFixture.Parameters(line));
 		}
 
 		[Theory]

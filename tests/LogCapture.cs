@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using log4net;
 using log4net.Appender;
 using log4net.Config;
@@ -23,6 +24,19 @@ namespace Scenarios.Tests
 		public static LoggingEvent[] Events()
 		{
 			return appender.GetEvents().ToArray();
+		}
+
+		/// <summary>Where the log stands now, for <see cref="Since"/>.</summary>
+		public static int Mark()
+		{
+			return appender.GetEvents().Length;
+		}
+
+		/// <summary>The messages logged on this thread after the mark.</summary>
+		public static string[] Since(int mark)
+		{
+			var thread = Thread.CurrentThread;
+			return appender.GetEvents().Skip(mark).Where(e => e.ThreadName == thread.ManagedThreadId.ToString() || e.ThreadName == thread.Name).Select(e => e.RenderedMessage).ToArray();
 		}
 	}
 }

@@ -3,7 +3,9 @@
 // a call that the service rejects throws.
 using System;
 using System.Collections.Generic;
+using Calvirio.Api;
 using ExternalApi.Director.SecureService;
+using log4net;
 using ServiceUtilities;
 
 namespace ExternalApi.Director.SecureService
@@ -108,6 +110,7 @@ namespace ExternalApi.Director.RetailAPICommands.SecureCommands
 	/// </summary>
 	public abstract class SecureCommand<T> : IDisposable
 	{
+		private static readonly ILog log = LogManager.GetLogger(typeof(SecureCommand<>));
 		private readonly SecureService.SecureService secureService;
 		private readonly string operation;
 		private readonly string username;
@@ -125,8 +128,10 @@ namespace ExternalApi.Director.RetailAPICommands.SecureCommands
 		public void Execute()
 		{
 			var answer = JsonPost.Send(secureService.Url.TrimEnd('/') + "/" + operation, new { username, password, orders });
-			if (answer.Value<int>("returnCode") != 0)
-				throw new InvalidOperationException(string.Format("{0} rejected: {1}", operation, answer));
+			var code = answer["returnCode"].ToObject<ReturnCode>();
+			if (code != ReturnCode.Ok)
+				throw new InvalidOperationException(string.Format("{0} rejected: {1}", operation, code));
+			log.InfoFormat("{0}: {1} returned {2}", Globals.ServerName, operation, code);
 		}
 
 		public void Dispose()

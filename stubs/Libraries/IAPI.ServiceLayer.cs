@@ -7,7 +7,13 @@ namespace Calvirio.Api
 {
 	public enum ReturnCode
 	{
-		Ok = 0
+		Ok = 0,
+		InvalidSession = 1,
+		InvalidCredentials = 2,
+		NotFound = 3,
+		InvalidRequest = 4,
+		InsufficientFunds = 5,
+		MarketNotActive = 6
 	}
 }
 

@@ -94,7 +94,7 @@ namespace ServiceUtilities
 	/// </summary>
 	public abstract class Command<T, U> : IDisposable where T : class, new() where U : class
 	{
-		static readonly ILog log = LogManager.GetLogger(typeof(Command<T, U>));
+		static readonly ILog log = LogManager.GetLogger(typeof(Command<,>));
 		readonly string url;
 		readonly string api;
 

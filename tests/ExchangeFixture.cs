@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Common;
+using Exchange;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Hosting;
+
+namespace Scenarios.Tests
+{
+	/// <summary>
+	/// The stand-in exchange started in the test process on a free port, on its own copy of
+	/// exchange.json, and the scenarios run as the runner runs them (Configure, then Run).
+	/// </summary>
+	public sealed class ExchangeFixture : IDisposable
+	{
+		private readonly WebApplication app;
+
+		public ExchangeFixture()
+		{
+			State = State.Load(Path.Combine(AppContext.BaseDirectory, "exchange.json"));
+			app = Program.Create(new[] { "--http", "0" }, State);
+			app.Start();
+			Url = app.Urls.First();
+		}
+
+		public State State { get; }
+		public string Url { get; }
+		public string Iapi => "iapiurl=" + Url + "/iapi";
+		public string Retail => "apiurl=" + Url + "/retail";
+
+		public Call[] Calls
+		{
+			get { lock (State) return State.Calls.ToArray(); }
+		}
+
+		public Punter Punter(string username) => State.Punters.First(p => p.Username == username);
+
+		/// <summary>Parameters from "name=value" words separated by spaces.</summary>
+		public static NameValue[] Parameters(string line)
+		{
+			return line.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+				.Select(a => a.Split('=', 2))
+				.Select(p => new NameValue { Name = p[0], Value = p[1] })
+				.ToArray();
+		}
+
+		public static IRunnable Create(string scenario)
+		{
+			return (IRunnable)Activator.CreateInstance(typeof(Util).Assembly.GetType("Scenarios." + scenario, true));
+		}
+
+		/// <summary>Configures the scenario and, when that succeeds, runs it to its end.</summary>
+		public static bool Run(string scenario, string line)
+		{
+			var runnable = Create(scenario);
+			if (!runnable.Configure(Parameters(line)))
+				return false;
+			runnable.Run(CancellationToken.None);
+			return true;
+		}
+
+		public void Dispose()
+		{
+			app.StopAsync().GetAwaiter().GetResult();
+		}
+	}
+}
