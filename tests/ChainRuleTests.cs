@@ -75,7 +75,7 @@ namespace Scenarios.Tests
 		}
 
 		[Fact]
-		public void ACancelRefusedAfterTheOffIsLoggedWithItsReturnCode()
+		public async Task ACancelRefusedAfterTheOffIsLoggedWithItsReturnCode()
 		{
 			using (var exchange = new ExchangeFixture())
 			{
@@ -84,7 +84,7 @@ namespace Scenarios.Tests
 				SpinWait.SpinUntil(() => exchange.Calls.Any(c => c.Api == "PlacePoolBets"), TimeSpan.FromSeconds(10));
 				lock (exchange.State)
 					exchange.State.Races.Single(r => r.RaceId == 113).RaceStatus = 2;
-				Assert.True(run.Result);
+				Assert.True(await run);
 
 				Assert.Equal("CancelPoolBets punter1 1001 MarketNotActive -> MarketNotActive", exchange.Calls.Single(c => c.Api == "CancelPoolBets").ToString());
 				Assert.Contains(LogCapture.Events(), e => e.RenderedMessage == "CancelPoolBet for Pool Bet Ids 1001 failed for MarketNotActive");

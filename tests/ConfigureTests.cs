@@ -10,6 +10,7 @@ namespace Scenarios.Tests
 	{
 		private const string Url = "iapiurl=http://127.0.0.1:9/iapi";
 		private const string Retail = "apiurl=http://127.0.0.1:9/retail username=u password=p";
+		private const string Push = "Push.scheme=tcp Push.host=127.0.0.1 Push.port=9 Push.version=1 brokerId=1 User.language=en User.currency=GBP User.backPrices=3 User.layPrices=3";
 
 		private static bool Configure(string scenario, string line)
 		{
@@ -36,11 +37,14 @@ namespace Scenarios.Tests
 		[InlineData("RetailAPI.PlaceOrdersViaAPI", "apiurl=http://127.0.0.1:9/retail username=u orderitem=[]", "password")]
 		[InlineData("RetailAPI.ChangeOrdersViaAPI", "username=u password=p orderitem={}", "apiurl")]
 		[InlineData("RetailAPI.CancelOrdersViaAPI", Retail, "orderitem")]
+		[InlineData("AAPI.PushSimulateSlider", Push + " marketIds=201 sliderValues=2 runForSeconds=1 WaitMs.betweenSubscriptions=1", "WaitMs.beforeChangingDirection")]
+		[InlineData("AAPI.PushSitOnMarkets", Push + " runForSeconds=1", "marketIds")]
+		[InlineData("AAPI.PushPinger", Push + " Ping.frequencyInSeconds=1", "runForSeconds")]
 		public void MissingRequiredParameterFailsConfigureNamingIt(string scenario, string line, string missing)
 		{
 			Assert.False(Configure(scenario, line));
-			Assert.Contains(LogCapture.Events(), e => e.RenderedMessage.EndsWith("Parameter Format Error - Check Inputs")
-				&& e.ExceptionObject != null && e.ExceptionObject.Message.Contains("'" + missing + "'"));
+			Assert.Contains(LogCapture.Events(), e => e.RenderedMessage.Contains("Parameter Missing Error Parameter '" + missing + "' is missing")
+				|| (e.RenderedMessage.EndsWith("Parameter Format Error - Check Inputs") && e.ExceptionObject != null && e.ExceptionObject.Message.Contains("'" + missing + "'")));
 		}
 
 		[Theory]
@@ -61,6 +65,11 @@ namespace Scenarios.Tests
 		[InlineData("RetailAPI.PlaceOrdersViaAPI", Retail + " orderitem=[{\"marketId\":\"m1\",\"selectionId\":\"2\",\"bettingType\":\"Win\",\"buyOrSell\":\"Buy\"}]")]
 		[InlineData("RetailAPI.ChangeOrdersViaAPI", Retail + " orderitem=[]")]
 		[InlineData("RetailAPI.CancelOrdersViaAPI", Retail + " orderitem={\"OrderId\":1}")]
+		[InlineData("AAPI.PushSitOnMarkets", Push + " marketIds=201~x runForSeconds=1")]
+		[InlineData("AAPI.PushSitOnMarkets", Push + " marketIds=201 runForSeconds=0")]
+		[InlineData("AAPI.PushSimulateSlider", Push + " marketIds=~ sliderValues=2 runForSeconds=1 WaitMs.betweenSubscriptions=1 WaitMs.beforeChangingDirection=1")]
+		[InlineData("AAPI.PushSimulateSlider", Push + " marketIds=201 sliderValues=~~ runForSeconds=1 WaitMs.betweenSubscriptions=1 WaitMs.beforeChangingDirection=1")]
+		[InlineData("AAPI.PushPinger", Push + " runForSeconds=1 Ping.frequencyInSeconds=0")]
 		public void MalformedValueFailsConfigure(string scenario, string line)
 		{
 			Assert.False(Configure(scenario, line));

@@ -5,6 +5,7 @@ using System.Threading;
 using Common;
 using Exchange;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
 namespace Scenarios.Tests
@@ -20,7 +21,7 @@ namespace Scenarios.Tests
 		public ExchangeFixture()
 		{
 			State = State.Load(Path.Combine(AppContext.BaseDirectory, "exchange.json"));
-			app = Program.Create(new[] { "--http", "0" }, State);
+			app = Program.Create(new[] { "--http", "0", "--push", "0" }, State);
 			app.Start();
 			Url = app.Urls.First();
 		}
@@ -29,6 +30,8 @@ namespace Scenarios.Tests
 		public string Url { get; }
 		public string Iapi => "iapiurl=" + Url + "/iapi";
 		public string Retail => "apiurl=" + Url + "/retail";
+		public int PushPort => app.Services.GetRequiredService<PushServer>().Port;
+		public string Push => "Push.scheme=tcp Push.host=127.0.0.1 Push.version=1.0 brokerId=1 Push.port=" + PushPort;
 
 		public Call[] Calls
 		{
@@ -51,13 +54,14 @@ namespace Scenarios.Tests
 			return (IRunnable)Activator.CreateInstance(typeof(Util).Assembly.GetType("Scenarios." + scenario, true));
 		}
 
-		/// <summary>Configures the scenario and, when that succeeds, runs it to its end.</summary>
-		public static bool Run(string scenario, string line)
+		/// <summary>Configures the scenario and, when that succeeds, runs it to its end or the token's cancellation.</summary>
+		public static bool Run(string scenario, string line, CancellationToken token = default)
 		{
 			var runnable = Create(scenario);
 			if (!runnable.Configure(Parameters(line)))
 				return false;
-			runnable.Run(CancellationToken.None);
+			runnable.Run(token);
+			(runnable as IDisposable)?.Dispose();
 			return true;
 		}
 

@@ -7,7 +7,6 @@ using Common;
 using log4net;
 using Push.Director;
 using ServiceUtilities;
-using Util = Common.Util;
 
 namespace Scenarios.AAPI
 {
