@@ -21,13 +21,22 @@ namespace Scenarios.Tests
 		public ExchangeFixture()
 		{
 			State = State.Load(Path.Combine(AppContext.BaseDirectory, "exchange.json"));
-			app = Program.Create(new[] { "--http", "0", "--push", "0" }, State);
+			app = Program.Create(new[] { "--http", "0", "--https", "0", "--push", "0" }, State);
 			app.Start();
-			Url = app.Urls.First();
+			Url = app.Urls.First(u => u.StartsWith("http:"));
+			HttpsPort = new Uri(app.Urls.First(u => u.StartsWith("https:"))).Port;
+		}
+
+		/// <summary>Points the browser's names for the sites at this exchange's HTTPS listener.</summary>
+		public void MapSiteNames()
+		{
+			Environment.SetEnvironmentVariable("SCENARIOS_HOST_RESOLVER_RULES",
+				string.Format("MAP wagering.example 127.0.0.1:{0}, MAP exchange.example 127.0.0.1:{0}", HttpsPort));
 		}
 
 		public State State { get; }
 		public string Url { get; }
+		public int HttpsPort { get; }
 		public string Iapi => "iapiurl=" + Url + "/iapi";
 		public string Retail => "apiurl=" + Url + "/retail";
 		public int PushPort => app.Services.GetRequiredService<PushServer>().Port;

@@ -15,7 +15,7 @@ namespace Scenarios.Website
     /// <summary>
     /// Base for scenarios that drive one browser created at construction and held until disposal.
     /// </summary>
-    public abstract class WebDriver : IRunnable
+    public abstract class WebDriver : IRunnable, IDisposable
     {
         private readonly IWebDriverInstance webDriverInstance;
         protected readonly string scenarioGuid = Guid.NewGuid().ToString();

@@ -88,17 +88,17 @@ namespace Scenarios.Website
                 }
                 else
                 {
-                    driver = new FirefoxDriver(profile);
+                    driver = new FirefoxDriver(new FirefoxOptions { Profile = profile });
                 }
 
                 webDriver = driver;
                 // Fixed window size keeps page layout, and so element positions and screenshots,
                 // the same across runs.
                 webDriver.Manage().Window.Size = new Size(1280, 1024);
-                webDriver.Manage().Timeouts().SetPageLoadTimeout(TimeSpan.FromSeconds(pageLoadTimeout));
+                webDriver.Manage().Timeouts().PageLoad = TimeSpan.FromSeconds(pageLoadTimeout);
                 // Implicit wait makes every FindElement poll up to this many seconds before
                 // failing, and FindElements waits as long when nothing matches.
-                webDriver.Manage().Timeouts().ImplicitlyWait(TimeSpan.FromSeconds(elementPresentTimeout));
+                webDriver.Manage().Timeouts().ImplicitWait = TimeSpan.FromSeconds(elementPresentTimeout);
             }
 
             public void Dispose()

@@ -5,9 +5,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Calvirio.Api;
+using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.AddPunterTaggedValue.V2;
 using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.CancelOrders.V2;
 using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.CancelPoolBets.V2;
 using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.ChangeOrders.V2;
+using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.EstablishSession.V2;
 using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.GetBalance.V2;
 using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.GetExchangePrices.V2;
 using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.GetMultipleBetDetails.V2;
@@ -81,6 +83,8 @@ namespace Exchange
 			On<ListGenericTaggedValuesRequest>("ListGenericTaggedValues", Access.Anyone, ListGenericTaggedValues);
 			On<GenericRequest>("GetPunterDetails", Access.Punter, (r, p) => Reply.Ok(p.Currency + " " + p.Balance, new { username = p.Username, currency = p.Currency, balance = p.Balance }));
 			On<GetPunterTaggedValueRequest>("GetPunterTaggedValue", Access.Punter, GetPunterTaggedValue);
+			On<AddPunterTaggedValueRequest>("AddPunterTaggedValue", Access.Punter, AddPunterTaggedValue);
+			On<EstablishSessionRequest>("EstablishSession", Access.Anyone, EstablishSession);
 			On<GetBalanceRequest>("GetBalance", Access.Punter, (r, p) => Reply.Ok(p.Currency + " " + p.Balance, new { balance = new { amount = p.Balance, currency = p.Currency } }));
 			On<LodgeFundsRequest>("LodgeFunds", Access.Punter, LodgeFunds);
 			On<PlaceOrdersRequest>("PlaceOrders", Access.Punter, PlaceOrders);
@@ -222,6 +226,24 @@ namespace Exchange
 			if (request.name == null || !punter.TaggedValues.TryGetValue(request.name, out var value))
 				return Reply.Fail(ReturnCode.NotFound, request.name);
 			return Reply.Ok(request.name + "=" + value, new { request.name, value });
+		}
+
+		/// <summary>The punter's session token, for the right username and password.</summary>
+		private Reply EstablishSession(EstablishSessionRequest request, Punter punter)
+		{
+			punter = state.Punters.FirstOrDefault(p => p.Username == request.partnerUsername && p.Password == request.cleartextPassword);
+			if (punter == null)
+				return Reply.Fail(ReturnCode.InvalidCredentials, request.partnerUsername + " wrong username or password");
+			return Reply.Ok(punter.Username + " from " + request.clientIdentifier, new { sessionToken = punter.SessionToken });
+		}
+
+		private Reply AddPunterTaggedValue(AddPunterTaggedValueRequest request, Punter punter)
+		{
+			if (request.taggedValues == null || request.taggedValues.Length == 0 || request.taggedValues.Any(t => string.IsNullOrEmpty(t.name)))
+				return Reply.Fail(ReturnCode.InvalidRequest, "no tagged values");
+			foreach (var taggedValue in request.taggedValues)
+				punter.TaggedValues[taggedValue.name] = taggedValue.value;
+			return Reply.Ok(string.Join(",", request.taggedValues.Select(t => t.name + "=" + t.value)));
 		}
 
 		private Reply LodgeFunds(LodgeFundsRequest request, Punter punter)

@@ -60,6 +60,14 @@ namespace Exchange
 		}
 	}
 
+	/// <summary>An event of the exchange site's left navigation; its markets are those of its classifier id.</summary>
+	public class SiteEvent
+	{
+		public long EventClassifierId { get; set; }
+		public string Name { get; set; }
+		public long? ParentId { get; set; }
+	}
+
 	public class Price
 	{
 		public decimal price { get; set; }
@@ -141,6 +149,7 @@ namespace Exchange
 		public Dictionary<string, string> GenericTaggedValues { get; set; }
 		public List<Card> Cards { get; set; }
 		public List<Market> Markets { get; set; }
+		public List<SiteEvent> Events { get; set; }
 
 		[JsonIgnore] public List<Order> Orders { get; } = new List<Order>();
 		[JsonIgnore] public List<MultipleBet> MultipleBets { get; } = new List<MultipleBet>();

@@ -3,9 +3,11 @@
 // response and its return code; the fluent setters fill the request object.
 using System.Linq;
 using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer;
+using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.AddPunterTaggedValue.V2;
 using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.CancelOrders.V2;
 using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.CancelPoolBets.V2;
 using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.ChangeOrders.V2;
+using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.EstablishSession.V2;
 using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.GetBalance.V2;
 using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.GetExchangePrices.V2;
 using CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.GetMultipleBetDetails.V2;
@@ -42,6 +44,11 @@ namespace IAPI.Director
 		public C SetPunterIPAddress(string punterIPAddress) { Request.punterIPAddress = punterIPAddress; return (C)this; }
 	}
 
+	public class AddPunterTaggedValueCommandV2 : IAPICommand<AddPunterTaggedValueCommandV2, AddPunterTaggedValueRequest, GenericResponse>
+	{
+		public AddPunterTaggedValueCommandV2(string url) : base(url, "AddPunterTaggedValue") { }
+	}
+
 	public class CancelOrdersCommand : IAPICommand<CancelOrdersCommand, CancelOrdersRequest, GenericResponse>
 	{
 		public CancelOrdersCommand(string url) : base(url, "CancelOrders") { }
@@ -50,6 +57,11 @@ namespace IAPI.Director
 	public class ChangeOrdersCommand : IAPICommand<ChangeOrdersCommand, ChangeOrdersRequest, GenericResponse>
 	{
 		public ChangeOrdersCommand(string url) : base(url, "ChangeOrders") { }
+	}
+
+	public class EstablishSessionCommand : IAPICommand<EstablishSessionCommand, EstablishSessionRequest, EstablishSessionResponse>
+	{
+		public EstablishSessionCommand(string url) : base(url, "EstablishSession") { }
 	}
 
 	public class GetBalanceCommandV2 : IAPICommand<GetBalanceCommandV2, GetBalanceRequest, GetBalanceResponse>

@@ -29,6 +29,36 @@ namespace CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer
 	{
 		public Calvirio.Api.ReturnCode returnCode;
 	}
+
+	public class TaggedValue
+	{
+		public string name;
+		public string value;
+	}
+}
+
+namespace CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.AddPunterTaggedValue.V2
+{
+	public class AddPunterTaggedValueRequest : ServiceLayer.V2.GenericRequest
+	{
+		public TaggedValue[] taggedValues;
+	}
+}
+
+namespace CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.EstablishSession.V2
+{
+	public class EstablishSessionRequest : ServiceLayer.V2.GenericRequest
+	{
+		public string partnerUsername;
+		public string cleartextPassword;
+		public string language;
+		public string clientIdentifier;
+	}
+
+	public class EstablishSessionResponse : GenericResponse
+	{
+		public string sessionToken;
+	}
 }
 
 namespace CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.V2

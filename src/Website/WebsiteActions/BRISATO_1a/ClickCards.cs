@@ -18,7 +18,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1a
         public long ActivityRate { get; private set; }
         public long Interval { get; private set; }
 
-        protected override void extractMyParameters(Common.NameValue[] parameters)
+        protected override void extractMyParameters(global::Common.NameValue[] parameters)
         {
             ActivityRate = Convert.ToInt64(ServiceUtilities.NameValueExtensions.GetValue(parameters, "activityRate"));
             Interval = Convert.ToInt64(ServiceUtilities.NameValueExtensions.GetValue(parameters, "interval"));

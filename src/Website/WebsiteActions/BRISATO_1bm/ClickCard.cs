@@ -9,7 +9,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bm
 {
     class ClickCardParameters : WebsiteActionParameters
     {
-        protected override void extractMyParameters(Common.NameValue[] parameters) { }
+        protected override void extractMyParameters(global::Common.NameValue[] parameters) { }
     }
 
 

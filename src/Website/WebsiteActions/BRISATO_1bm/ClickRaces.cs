@@ -15,7 +15,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bm
     {
         public long ActivityRate { get; private set; }
 
-        protected override void extractMyParameters(Common.NameValue[] parameters)
+        protected override void extractMyParameters(global::Common.NameValue[] parameters)
         {
             ActivityRate = Convert.ToInt64(NameValueExtensions.GetValue(parameters, "activityRate"));
         }

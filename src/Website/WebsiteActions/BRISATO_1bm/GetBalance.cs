@@ -8,7 +8,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bm
 {
     class GetBalanceParameters : WebsiteActionParameters
     {
-        protected override void extractMyParameters(Common.NameValue[] parameters) { }
+        protected override void extractMyParameters(global::Common.NameValue[] parameters) { }
     }
 
     /// <summary>

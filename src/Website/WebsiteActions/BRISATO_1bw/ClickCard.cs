@@ -10,7 +10,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bw
     {
         public string SelectedCard { get; private set; }
 
-        protected override void extractMyParameters(Common.NameValue[] parameters)
+        protected override void extractMyParameters(global::Common.NameValue[] parameters)
         {
             SelectedCard = NameValueExtensions.GetValue(parameters, "selectedCard").ToString();
         }

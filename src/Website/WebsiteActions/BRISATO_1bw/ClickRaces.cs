@@ -17,7 +17,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bw
 
         public long Interval { get; private set; }
 
-        protected override void extractMyParameters(Common.NameValue[] parameters)
+        protected override void extractMyParameters(global::Common.NameValue[] parameters)
         {
             ActivityRate = Convert.ToInt64(NameValueExtensions.GetValue(parameters, "activityRate"));
             Interval = Convert.ToInt64(NameValueExtensions.GetValue(parameters, "interval"));

@@ -9,7 +9,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bw
 {
     class GetBalanceParameters : WebsiteActionParameters
     {
-        protected override void extractMyParameters(Common.NameValue[] parameters) { }
+        protected override void extractMyParameters(global::Common.NameValue[] parameters) { }
     }
 
     /// <summary>

@@ -10,7 +10,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bw
     {
         public string Password { get; private set; }
 
-        protected override void extractMyParameters(Common.NameValue[] parameters)
+        protected override void extractMyParameters(global::Common.NameValue[] parameters)
         {
             Password = NameValueExtensions.GetValue(parameters, "password");
         }
