@@ -13,7 +13,7 @@ namespace Scenarios.Website
     /// Base action with typed parameters; T is created and filled from the raw name/value pairs in
     /// Configure.
     /// </summary>
-    abstract class WebsiteAction<T> : IWebsiteAction where T : WebsiteActionParameters, new()
+    abstract class WebsiteAction<T> : IWebsiteAction, WebsiteActions.IWebsiteAction where T : WebsiteActionParameters, new()
     {
         protected ILog log;
         protected IWebDriver webdriver;

@@ -135,7 +135,7 @@ namespace Exchange
 
 		private Reply ListCards(ListCardsRequest request, Punter punter)
 		{
-			var cards = state.Cards.Select(c => new { c.CardId, c.Name, cardDate = DateTime.Today, c.CurrentRace.RaceId, c.CurrentRace.RaceStatus, c.CurrentRace.PostTime }).ToArray();
+			var cards = state.Cards.Select(c => new { c.CardId, c.Name, c.Type, cardDate = DateTime.Today, c.CurrentRace.RaceId, c.CurrentRace.RaceStatus, c.CurrentRace.PostTime }).ToArray();
 			return Reply.Ok("cards " + Ids(cards.Select(c => c.CardId)), new { cards });
 		}
 

@@ -62,7 +62,7 @@ namespace Exchange
 				if (!request.Path.StartsWithSegments("/iapi") && !request.Path.StartsWithSegments("/retail"))
 					lock (state)
 						state.Record("Page", request.Host.Host, request.Path + request.QueryString + " cookies [" + string.Join(",", request.Headers.Cookie.ToString().Split(';', StringSplitOptions.RemoveEmptyEntries).Select(c => c.Split('=')[0].Trim())) + "]",
-							context.Response.StatusCode == 200 ? ReturnCode.Ok : ReturnCode.NotFound);
+							context.Response.StatusCode < 400 ? ReturnCode.Ok : ReturnCode.NotFound);
 			});
 			app.UseDefaultFiles();
 			var types = new FileExtensionContentTypeProvider();

@@ -24,6 +24,8 @@ namespace Exchange
 	{
 		public long CardId { get; set; }
 		public string Name { get; set; }
+		/// <summary>The kind of racing, as the sites class the card: thoroughbred, harness, ...</summary>
+		public string Type { get; set; }
 		public List<RaceData> Races { get; set; }
 
 		/// <summary>
