@@ -201,8 +201,8 @@ namespace Exchange
 				selections = m.Selections.Select(s => new
 				{
 					s.SelectionId, s.Name,
-					forPrices = s.BackPrices.Where(p => p.stake >= threshold).OrderByDescending(p => p.price).Take(request.numberForPricesRequired > 0 ? request.numberForPricesRequired : s.BackPrices.Count),
-					againstPrices = s.LayPrices.Where(p => p.stake >= threshold).OrderBy(p => p.price).Take(request.numberAgainstPricesRequired > 0 ? request.numberAgainstPricesRequired : s.LayPrices.Count)
+					forPrices = s.Best(true, threshold, request.numberForPricesRequired > 0 ? request.numberForPricesRequired : s.BackPrices.Count),
+					againstPrices = s.Best(false, threshold, request.numberAgainstPricesRequired > 0 ? request.numberAgainstPricesRequired : s.LayPrices.Count)
 				})
 			}).ToArray();
 			if (found.Length == 0)

@@ -200,8 +200,8 @@ namespace Exchange
 							selections = m.Selections.Select(s => new
 							{
 								s.SelectionId,
-								backPrices = s.BackPrices.Where(p => p.stake >= subscription.Amount).OrderByDescending(p => p.price).Take(subscription.BackDepth).ToArray(),
-								layPrices = s.LayPrices.Where(p => p.stake >= subscription.Amount).OrderBy(p => p.price).Take(subscription.LayDepth).ToArray()
+								backPrices = s.Best(true, subscription.Amount, subscription.BackDepth),
+								layPrices = s.Best(false, subscription.Amount, subscription.LayDepth)
 							}).ToArray()
 						}).ToArray();
 				lock (this)

@@ -83,6 +83,16 @@ namespace Exchange
 		public List<Price> BackPrices { get; set; }
 		public List<Price> LayPrices { get; set; }
 		[JsonIgnore] public Market Market { get; set; }
+
+		/// <summary>
+		/// The best prices of one side (back: highest first, lay: lowest first) offering at least the
+		/// stake given, at most depth of them.
+		/// </summary>
+		public Price[] Best(bool back, decimal minimumStake, int depth)
+		{
+			var prices = back ? BackPrices.OrderByDescending(p => p.price) : LayPrices.OrderBy(p => p.price);
+			return prices.Where(p => p.stake >= minimumStake).Take(depth).ToArray();
+		}
 	}
 
 	public class Market
