@@ -231,7 +231,7 @@ namespace Exchange
 		/// <summary>The punter's session token, for the right username and password.</summary>
 		private Reply EstablishSession(EstablishSessionRequest request, Punter punter)
 		{
-			punter = state.Punters.FirstOrDefault(p => p.Username == request.partnerUsername && p.Password == request.cleartextPassword);
+			punter = state.Authenticate(request.partnerUsername, request.cleartextPassword);
 			if (punter == null)
 				return Reply.Fail(ReturnCode.InvalidCredentials, request.partnerUsername + " wrong username or password");
 			return Reply.Ok(punter.Username + " from " + request.clientIdentifier, new { sessionToken = punter.SessionToken });

@@ -151,7 +151,7 @@ namespace Exchange
 				Punter punter = null;
 				if (username != null)
 					lock (server.state)
-						punter = server.state.Punters.FirstOrDefault(p => p.Username == username && p.Password == (string)message["password"]);
+						punter = server.state.Authenticate(username, (string)message["password"]);
 				session = username == null || punter != null;
 				if (punter != null)
 					Caller = punter.Username;

@@ -23,7 +23,7 @@ namespace Exchange
 			lock (state)
 			{
 				var username = (string)body["username"];
-				var punter = state.Punters.FirstOrDefault(p => p.Username == username && p.Password == (string)body["password"]);
+				var punter = state.Authenticate(username, (string)body["password"]);
 				var orders = body["orders"] as JArray ?? new JArray();
 				Reply reply;
 				if (punter == null)

@@ -192,6 +192,9 @@ namespace Exchange
 
 		public long NewId() => ++lastId;
 
+		/// <summary>The punter with that username and password, else null.</summary>
+		public Punter Authenticate(string username, string password) => Punters.FirstOrDefault(p => p.Username == username && p.Password == password);
+
 		public void Record(string api, string caller, string detail, ReturnCode code)
 		{
 			var call = new Call { Api = api, Caller = caller, Detail = detail, ReturnCode = code };
