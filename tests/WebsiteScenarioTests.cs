@@ -94,7 +94,7 @@ namespace Scenarios.Tests
 					+ " webSiteUrl=https://exchange.example/ landingPageCookieValue=classic eventList=1,5 duration=0.01 interval=1000 activityRate=100"));
 
 				Assert.Equal("classic", exchange.Punter("punter1").TaggedValues["useClassicSite"]);
-				Assert.Contains(exchange.Calls, c => c.Api == "EstablishSession" && c.Detail == "punter1 from exchange site");
+				Assert.Contains(exchange.Calls, c => c.Api == "EstablishSession" && c.Detail == "punter1 from /");
 				Assert.Contains(exchange.Calls, c => c.Api == "GetExchangePrices" && (c.Detail == "markets [201,202]" || c.Detail == "markets [203]"));
 				var log = LogCapture.Since(mark);
 				Assert.Contains(log, m => m.Contains("punter1: Logged into site"));

@@ -1,4 +1,4 @@
-// Shared by the stand-in BRISATO pages: calls to the exchange's integration API, with the punter's
+// Shared by the stand-in site pages: calls to the exchange's integration API, with the punter's
 // session when one is logged on (the session cookie), else as integration partner 1.
 async function iapi(api, request) {
 	const token = (document.cookie.match(/session=([^;]+)/) || [])[1];
