@@ -102,7 +102,7 @@ namespace Exchange
 
 			private void Send(MessageType type, object message)
 			{
-				var json = JObject.FromObject(message);
+				var json = message as JObject ?? JObject.FromObject(message);
 				json["type"] = type.ToString();
 				lock (this)
 					writer.WriteLine(json.ToString(Formatting.None));
@@ -204,20 +204,21 @@ namespace Exchange
 								layPrices = s.Best(false, subscription.Amount, subscription.LayDepth)
 							}).ToArray()
 						}).ToArray();
+				var message = JObject.FromObject(new { subscriptionId = subscription.Id, markets });
 				lock (this)
 				{
 					if (!subscription.Active)
 						return;
 					try
 					{
-						Send(subscription.Kind, new { subscriptionId = subscription.Id, markets });
+						Send(subscription.Kind, message);
 					}
 					catch (Exception)
 					{
 						return;
 					}
 					subscription.Messages++;
-					subscription.Prices += JArray.FromObject(markets).SelectMany(m => m["selections"] ?? new JArray()).Sum(s => s["backPrices"].Count() + s["layPrices"].Count());
+					subscription.Prices += message["markets"].SelectMany(m => m["selections"] ?? new JArray()).Sum(s => s["backPrices"].Count() + s["layPrices"].Count());
 				}
 			}
 
