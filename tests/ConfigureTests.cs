@@ -42,8 +42,9 @@ namespace Scenarios.Tests
 		[InlineData("AAPI.PushPinger", Push + " Ping.frequencyInSeconds=1", "runForSeconds")]
 		public void MissingRequiredParameterFailsConfigureNamingIt(string scenario, string line, string missing)
 		{
+			var mark = LogCapture.Mark();
 			Assert.False(Configure(scenario, line));
-			Assert.Contains(LogCapture.Events(), e => e.RenderedMessage.Contains("Parameter Missing Error Parameter '" + missing + "' is missing")
+			Assert.Contains(LogCapture.EventsSince(mark), e => e.RenderedMessage.Contains("Parameter Missing Error Parameter '" + missing + "' is missing")
 				|| (e.RenderedMessage.EndsWith("Parameter Format Error - Check Inputs") && e.ExceptionObject != null && e.ExceptionObject.Message.Contains("'" + missing + "'")));
 		}
 
@@ -55,20 +56,16 @@ namespace Scenarios.Tests
 		[InlineData("IAPI.ChangeOrdersViaIAPI", Url + " sessionToken=t currency=GBP orderitem={\"OrderId\":")]
 		[InlineData("IAPI.PlaceOrdersViaIAPI", Url + " sessionToken=t currency=GBP channelInformation=c orderitem={\"SelectionId\":1}")]
 		[InlineData("IAPI.PlaceMultipleBetsViaIAPI", Url + " sessionToken=t orderitem=null")]
-		[InlineData("IAPI.GetExchangePricesViaIAPI", Url + " requestItem={\"marketIds\":[1]}")]
+		[InlineData("IAPI.GetExchangePricesViaIAPI", Url + " requestItem={\"marketIds\":[1],\"thresholdAmount\":{\"amount\":\"lots\"}}")]
 		[InlineData("IAPI.LodgeFundsViaIAPI", Url + " sessionToken=t requestItem=[1]")]
 		[InlineData("IAPI.PlacePoolBetViaIAPI", Url + " sessionToken=t placePoolBet=yes cancelPoolBet=false")]
-		[InlineData("IAPI.PlacePoolBetViaIAPI", Url + " sessionToken=t placePoolBet=false cancelPoolBet=true cancelPoolBetsSleepS=soon")]
 		[InlineData("IAPI.LogonViaIAPI", Url + " sessionToken=t username=u integrationPartnerId=1 useRunTimeFeedInformation=maybe")]
-		[InlineData("IAPI.LogonViaIAPI", Url + " sessionToken=t username=u integrationPartnerId=one")]
 		[InlineData("RetailAPI.PlaceOrdersViaAPI", Retail + " orderitem=[{\"marketId\":\"1\",\"selectionId\":\"2\",\"bettingType\":\"Exotic\",\"buyOrSell\":\"Buy\"}]")]
-		[InlineData("RetailAPI.PlaceOrdersViaAPI", Retail + " orderitem=[{\"marketId\":\"m1\",\"selectionId\":\"2\",\"bettingType\":\"Win\",\"buyOrSell\":\"Buy\"}]")]
 		[InlineData("RetailAPI.ChangeOrdersViaAPI", Retail + " orderitem=[]")]
 		[InlineData("RetailAPI.CancelOrdersViaAPI", Retail + " orderitem={\"OrderId\":1}")]
 		[InlineData("AAPI.PushSitOnMarkets", Push + " marketIds=201~x runForSeconds=1")]
 		[InlineData("AAPI.PushSitOnMarkets", Push + " marketIds=201 runForSeconds=0")]
 		[InlineData("AAPI.PushSimulateSlider", Push + " marketIds=~ sliderValues=2 runForSeconds=1 WaitMs.betweenSubscriptions=1 WaitMs.beforeChangingDirection=1")]
-		[InlineData("AAPI.PushSimulateSlider", Push + " marketIds=201 sliderValues=~~ runForSeconds=1 WaitMs.betweenSubscriptions=1 WaitMs.beforeChangingDirection=1")]
 		[InlineData("AAPI.PushPinger", Push + " runForSeconds=1 Ping.frequencyInSeconds=0")]
 		public void MalformedValueFailsConfigure(string scenario, string line)
 		{

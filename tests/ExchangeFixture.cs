@@ -63,15 +63,24 @@ namespace Scenarios.Tests
 			return (IRunnable)Activator.CreateInstance(typeof(Util).Assembly.GetType("Scenarios." + scenario, true));
 		}
 
-		/// <summary>Configures the scenario and, when that succeeds, runs it to its end or the token's cancellation.</summary>
+		/// <summary>
+		/// Configures the scenario and, when that succeeds, runs it to its end or the token's
+		/// cancellation; it is disposed either way, as the runner does.
+		/// </summary>
 		public static bool Run(string scenario, string line, CancellationToken token = default)
 		{
 			var runnable = Create(scenario);
-			if (!runnable.Configure(Parameters(line)))
-				return false;
-			runnable.Run(token);
-			(runnable as IDisposable)?.Dispose();
-			return true;
+			try
+			{
+				if (!runnable.Configure(Parameters(line)))
+					return false;
+				runnable.Run(token);
+				return true;
+			}
+			finally
+			{
+				(runnable as IDisposable)?.Dispose();
+			}
 		}
 
 		public void Dispose()

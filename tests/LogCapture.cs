@@ -32,11 +32,17 @@ namespace Scenarios.Tests
 			return appender.GetEvents().Length;
 		}
 
+		/// <summary>The events logged on this thread after the mark.</summary>
+		public static LoggingEvent[] EventsSince(int mark)
+		{
+			var thread = Thread.CurrentThread;
+			return appender.GetEvents().Skip(mark).Where(e => e.ThreadName == thread.ManagedThreadId.ToString() || e.ThreadName == thread.Name).ToArray();
+		}
+
 		/// <summary>The messages logged on this thread after the mark.</summary>
 		public static string[] Since(int mark)
 		{
-			var thread = Thread.CurrentThread;
-			return appender.GetEvents().Skip(mark).Where(e => e.ThreadName == thread.ManagedThreadId.ToString() || e.ThreadName == thread.Name).Select(e => e.RenderedMessage).ToArray();
+			return EventsSince(mark).Select(e => e.RenderedMessage).ToArray();
 		}
 	}
 }

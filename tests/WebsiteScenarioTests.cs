@@ -39,10 +39,7 @@ namespace Scenarios.Tests
 		[Fact]
 		public void RequestBrisatoGEPWithoutActivityRateFailsConfigure()
 		{
-			using (var exchange = new ExchangeFixture())
-			{
-				Assert.False(ExchangeFixture.Run("Website.RequestBrisatoGEP", "rate=1000"));
-			}
+			Assert.False(ExchangeFixture.Run("Website.RequestBrisatoGEP", "rate=1000"));
 		}
 
 		[Fact]

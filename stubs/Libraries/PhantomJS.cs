@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.IO;
 using System.Linq;
 using OpenQA.Selenium.Chrome;
 
@@ -51,8 +50,7 @@ namespace OpenQA.Selenium.PhantomJS
 		{
 			var options = new ChromeOptions { BinaryLocation = "/usr/bin/chromium", AcceptInsecureCertificates = true };
 			options.AddArguments("--headless", "--no-sandbox", "--disable-gpu", "--disable-dev-shm-usage", "--disable-quic", "--no-first-run",
-				"--disable-background-networking", "--disable-component-update", "--disable-sync", "--ignore-certificate-errors",
-				"--user-data-dir=" + Path.Combine(Path.GetTempPath(), "chromium-" + Guid.NewGuid()));
+				"--disable-background-networking", "--disable-component-update", "--disable-sync", "--ignore-certificate-errors");
 			if (ProxyType == "none")
 				options.AddArgument("--no-proxy-server");
 			else if (!string.IsNullOrEmpty(Proxy))
