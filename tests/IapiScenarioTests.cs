@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Scenarios.Tests
@@ -54,6 +57,27 @@ namespace Scenarios.Tests
 				var pools = exchange.State.Cards.Single(c => c.CardId == 11).Races.SelectMany(r => r.Pools).Select(p => p.PoolId.ToString());
 				Assert.All(probables.Detail.Substring("pools [".Length).TrimEnd(']').Split(','), id => Assert.Contains(id, pools));
 				Assert.Contains(LogCapture.Since(mark), m => m.Contains("Metric GetProbables"));
+			}
+		}
+
+		[Fact]
+		public void GetProbablesRunsConcurrentlyWhileTheHostReinitialisesItsCache()
+		{
+			using (var exchange = new ExchangeFixture())
+			{
+				var field = typeof(ServiceUtilities.Globals).GetField("ReInitialise", BindingFlags.NonPublic | BindingFlags.Static);
+				Action reInitialise = () => ((EventHandler)field.GetValue(null))?.Invoke(null, EventArgs.Empty);
+				var runs = Enumerable.Range(0, 8).Select(_ => Task.Run(() =>
+				{
+					for (var i = 0; i < 25; i++)
+						ExchangeFixture.Run("IAPI.GetProbablesWithPoolIdsViaIAPI", "url=" + exchange.Url + "/iapi");
+				})).ToArray();
+				while (!Task.WaitAll(runs, 0))
+					reInitialise();
+				// Left empty, as the other GetProbables test expects.
+				reInitialise();
+
+				Assert.Equal(200, exchange.Calls.Count(c => c.Api == "GetProbables"));
 			}
 		}
 

@@ -35,6 +35,7 @@ namespace Scenarios.IAPI
             catch (Exception ex)
             {
                 log.Error(Globals.ServerName + ": Parameter Format Error - Check Inputs", ex);
+                cancelOrders?.Dispose();
                 return false;
             }
             return true;
@@ -46,6 +47,7 @@ namespace Scenarios.IAPI
             if (token.IsCancellationRequested)
             {
                 log.InfoFormat("{0}: Cancelled {1}", Id, GetType().Name);
+                cancelOrders.Dispose();
                 return;
             }
             

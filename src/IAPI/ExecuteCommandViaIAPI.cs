@@ -65,6 +65,7 @@ namespace Scenarios.IAPI
                     this.Id,
                     GetType().Name
                 });
+                command.Dispose();
                 return;
             }
             // The command is disposed after one run, so each Configure call allows only one Run.

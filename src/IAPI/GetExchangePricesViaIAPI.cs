@@ -121,15 +121,15 @@ namespace Scenarios.IAPI
         public void Run(CancellationToken token)
         {
             bool cancelled = false;
-            // The flag mirrors the token; the registration is never disposed, so it lives as long
-            // as the token does.
-            token.Register(() => cancelled = true);
+            // The flag mirrors the token; the registration is disposed when Run returns.
+            using var registration = token.Register(() => cancelled = true);
 
             log.InfoFormat("{0}: Starting {1}", Id, GetType().Name);
 
             if (token.IsCancellationRequested || cancelled)
             {
                 log.InfoFormat("{0}: Cancelled {1}", Id, GetType().Name);
+                getExchangePricesRequest.Dispose();
                 return;
             }
 

@@ -36,6 +36,7 @@ namespace Scenarios.IAPI
             catch (Exception ex)
             {
                 log.Error(Globals.ServerName + ": Parameter Format Error - Check Inputs", ex);
+                gmbd?.Dispose();
                 return false;
             }
 
@@ -54,6 +55,7 @@ namespace Scenarios.IAPI
                 log.InfoFormat("{0}: Cancelled {1}",
                                 Id,
                                 GetType().Name);
+                gmbd.Dispose();
                 return;
             }
 

@@ -37,6 +37,7 @@ namespace Scenarios.IAPI
             catch (Exception ex)
             {
                 log.Error(Globals.ServerName + ": Parameter Format Error - Check Inputs", ex);
+                getOrderDetails?.Dispose();
                 return false;
             }
 
@@ -55,6 +56,7 @@ namespace Scenarios.IAPI
                 log.InfoFormat("{0}: Cancelled {1}",
                                 Id,
                                 GetType().Name);
+                getOrderDetails.Dispose();
                 return;
             }
 

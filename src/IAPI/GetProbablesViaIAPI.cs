@@ -72,7 +72,7 @@ namespace Scenarios.IAPI
         public void Run(CancellationToken token)
         {
             bool cancelled = false;
-            token.Register(() => cancelled = true);
+            using var registration = token.Register(() => cancelled = true);
 
             log.InfoFormat("{0}: Starting {1}", Globals.ServerName, GetType().Name);
 
@@ -81,14 +81,14 @@ namespace Scenarios.IAPI
                 log.InfoFormat("{0}: Cancelled {1}",
                                 Globals.ServerName,
                                 GetType().Name);
+                getProbables.Dispose();
                 return;
             }
 
-            // Timing covers choosing the pools as well as the probables call, so cache misses on
-            // the first run add the list calls to the recorded time.
+            // Timing covers the probables call alone, so the list calls made on a cache miss are
+            // not in the recorded time.
             Stopwatch sw = new Stopwatch();
             bool success = true;
-            sw.Start();
             using (getProbables)
             {
                 try
@@ -99,8 +99,9 @@ namespace Scenarios.IAPI
                         integrationPartnerId = 1,
                         punterIPAddress = Globals.ServerIp,
                         poolIds = listPoolsIds(url)
-                    })
-                    .Execute();
+                    });
+                    sw.Start();
+                    getProbables.Execute();
 
 
                 }
@@ -136,7 +137,7 @@ namespace Scenarios.IAPI
     {
         /// <summary>
         /// Card, race list and pool ids are cached across all instances until ReInitialise clears
-        /// them; syncLock guards all three.
+        /// them; syncLock guards all three and the draws from the shared random sources.
         /// </summary>
         private static readonly object syncLock;
         private static long? lastCardId;
@@ -201,12 +202,19 @@ namespace Scenarios.IAPI
         {
             // The race list is fetched once per card and kept; a change of card is only seen after
             // ReInitialise.
-            lock (syncLock) if (listOfRaces == null) { listOfRaces = getCurrentRaces(url, cardId); }
-            
-            var raceIds = listOfRaces;
+            // The list is read and the race drawn under the lock, so a ReInitialise cannot null the
+            // list first and no two runs draw from the shared random source at once.
+            List<CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.ListRaces.V2.Race> raceIds;
+            int randomRaceId;
+            lock (syncLock)
+            {
+                if (listOfRaces == null) { listOfRaces = getCurrentRaces(url, cardId); }
 
-            //Select a Random Race Id
-            var randomRaceId = randomRace.Next(0, raceIds.Count());
+                raceIds = listOfRaces;
+
+                //Select a Random Race Id
+                randomRaceId = randomRace.Next(0, raceIds.Count());
+            }
 
             log.Info(Globals.ServerName + ": Listing pools using RaceId = " + raceIds[randomRaceId].raceId);
 
@@ -265,10 +273,10 @@ namespace Scenarios.IAPI
                             poolIdsForRaceIds.Add(raceId, listPools.Response.pools.Select(a => a.poolId).ToArray());
                         }
                     }
+                    // Read and drawn from under the same lock, so a ReInitialise cannot clear the
+                    // entry first.
+                    return getRandomListOfPools(poolIdsForRaceIds[raceId]);
                 }
-                // Reads the dictionary outside the lock; a ReInitialise between the insert and
-                // this read makes the lookup throw.
-                return getRandomListOfPools(poolIdsForRaceIds[raceId]);
             }
             catch (Exception ex)
             {

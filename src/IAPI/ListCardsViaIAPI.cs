@@ -60,12 +60,13 @@ namespace Scenarios.IAPI
 			var cancelled = false;
 			// The callback only sets a local flag, so cancelling after the start check has no
 			// effect on a call already running.
-			token.Register(() => cancelled = true); // To stop the test you call cancel on the token source that created this token.
+			using var registration = token.Register(() => cancelled = true); // To stop the test you call cancel on the token source that created this token.
 
 			log.InfoFormat("{0}: Starting {1}", this.Id, this.GetType().Name);
 			if (token.IsCancellationRequested || cancelled)
 			{
 				log.InfoFormat("{0}: Cancelled {1}", this.Id, this.GetType().Name);
+				this.listCards.Dispose();
 				return;
 			}
 

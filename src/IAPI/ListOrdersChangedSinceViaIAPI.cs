@@ -50,6 +50,7 @@ namespace Scenarios.IAPI
 			catch (Exception e)
 			{
 				log.Error(Globals.ServerName + ": Parameter Format Error - Check Inputs", e);
+				this.locs?.Dispose();
 				return false;
 			}
 			return true;
@@ -61,6 +62,7 @@ namespace Scenarios.IAPI
 			if (token.IsCancellationRequested)
 			{
 				log.InfoFormat("{0}: Cancelled {1}", this.Id, this.GetType().Name);
+				this.locs.Dispose();
 				return;
 			}
 

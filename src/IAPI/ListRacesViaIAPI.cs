@@ -54,20 +54,18 @@ namespace Scenarios.IAPI
 			var cancelled = false;
 			// Only a cancellation before the start check stops the run; the flag is not checked
 			// again later.
-			token.Register(() => cancelled = true); // To stop the test you call cancel on the token source that created this token.
+			using var registration = token.Register(() => cancelled = true); // To stop the test you call cancel on the token source that created this token.
 
 			log.InfoFormat("{0}: Starting {1}", Globals.ServerName, this.GetType().Name);
 			if (token.IsCancellationRequested || cancelled)
 			{
 				log.InfoFormat("{0}: Cancelled {1}", Globals.ServerName, this.GetType().Name);
+				this.listRaces.Dispose();
 				return;
 			}
 
 			var stopWatch = new Stopwatch();
 			var isSuccess = true;
-			// The timer starts before getCardsIds, so any ListCards call made to fetch card ids is
-			// counted in the ListRaces time.
-			stopWatch.Start();
 			using (var command = this.listRaces)
 			{
 				try
@@ -78,6 +76,9 @@ namespace Scenarios.IAPI
 						punterIPAddress = Globals.ServerIp,
 						cardIds = this.getCardsIds(this.url)
 					});
+					// The timer starts after getCardsIds, so a ListCards call made to fetch card ids
+					// is not counted in the ListRaces time.
+					stopWatch.Start();
 					command.Execute();
 				}
 				catch (Exception ex)

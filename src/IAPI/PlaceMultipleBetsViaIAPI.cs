@@ -61,6 +61,7 @@ namespace Scenarios.IAPI
             if (token.IsCancellationRequested)
             {
                 log.InfoFormat("{0}: Cancelled {1}", Id, GetType().Name);
+                rmbq.Dispose();
                 return;
             }
 

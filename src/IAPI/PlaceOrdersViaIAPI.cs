@@ -68,6 +68,7 @@ namespace Scenarios.IAPI
             if (token.IsCancellationRequested)
             {
                 log.InfoFormat("{0}: Cancelled {1}", Id, GetType().Name);
+                placeOrders.Dispose();
                 return;
             }
 

@@ -54,6 +54,7 @@ namespace Scenarios.IAPI
 			if (token.IsCancellationRequested)
 			{
 				log.InfoFormat("{0}: Cancelled {1}", Id, this.GetType().Name);
+				pmb.Dispose();
 				return;
 			}
 

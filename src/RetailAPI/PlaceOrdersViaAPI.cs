@@ -75,12 +75,13 @@ namespace Scenarios.RetailAPI
 			bool cancelled = false;
 			// The flag is set by the callback if the token fires, but it is only checked once,
 			// before execution starts.
-			token.Register(() => { cancelled = true; });
+			using var registration = token.Register(() => { cancelled = true; });
 			log.InfoFormat("{0}: Starting {1}", Id, this.GetType().Name);
 
 			if (token.IsCancellationRequested || cancelled)
 			{
 				log.InfoFormat("{0}: Cancelled {1}", Id, this.GetType().Name);
+				cancelOrders.Dispose();
 				return;
 			}
 
@@ -137,12 +138,13 @@ namespace Scenarios.RetailAPI
 		public override void Run(CancellationToken token)
 		{
 			bool cancelled = false;
-			token.Register(() => { cancelled = true; });
+			using var registration = token.Register(() => { cancelled = true; });
 			log.InfoFormat("{0}: Starting {1}", Id, this.GetType().Name);
 
 			if (token.IsCancellationRequested || cancelled)
 			{
 				log.InfoFormat("{0}: Cancelled {1}", Id, this.GetType().Name);
+				changeOrders.Dispose();
 				return;
 			}
 
@@ -213,12 +215,13 @@ namespace Scenarios.RetailAPI
 		public override void Run(CancellationToken token)
 		{
 			bool cancelled = false;
-			token.Register(() => { cancelled = true; });
+			using var registration = token.Register(() => { cancelled = true; });
 			log.InfoFormat("{0}: Starting {1}", Id, this.GetType().Name);
 			
 			if (token.IsCancellationRequested || cancelled)
 			{
 				log.InfoFormat("{0}: Cancelled {1}", Id, this.GetType().Name);
+				placeOrders.Dispose();
 				return;
 			}
 
