@@ -37,12 +37,15 @@ namespace Scenarios.Tests
 		public void PushPingerPingsAnAnonymousSessionAtTheFrequency()
 		{
 			using (var exchange = new ExchangeFixture())
+			using (var cancel = new CancellationTokenSource())
 			{
-				Assert.True(ExchangeFixture.Run("AAPI.PushPinger", exchange.Push + " runForSeconds=3 Ping.frequencyInSeconds=1"));
+				Assert.True(ExchangeFixture.Run("AAPI.PushPinger", exchange.Push + " runForSeconds=3 Ping.frequencyInSeconds=1", cancel.Token));
 
 				Assert.StartsWith("anonymous broker 1 version 1.0 EUR", Assert.Single(Lines(exchange, "Session")));
 				Assert.InRange(Lines(exchange, "Ping").Length, 2, 3);
 				Assert.Contains(LogCapture.Events(), e => e.LoggerName == "Push.Director.PushPingManager" && e.RenderedMessage.Contains("ping round trip"));
+				// Cancelled after the run, as a host does at shutdown: nothing of the run is left to signal.
+				cancel.Cancel();
 			}
 		}
 

@@ -142,8 +142,8 @@ namespace Scenarios.AAPI
                 {
                     pushPingManager.Start();
                     // Cancellation or the controller callback ends the wait early; otherwise it
-                    // lasts sitForSeconds.
-                    token.Register(() => stopRequested.Set());
+                    // lasts sitForSeconds. The registration is disposed before the event is.
+                    using var registration = token.Register(() => stopRequested.Set());
                     stopRequested.WaitOne(sitForSeconds*1000);
                     pushPingManager.Stop();
                 }

@@ -235,7 +235,7 @@ namespace Scenarios.AAPI
                         // acknowledgement.
                         clientAction.WaitOne(actionTimeoutMs);
                     }
-                    token.Register(() => goOn = false);
+                    using var registration = token.Register(() => goOn = false);
                     // Only the first upward sweep starts at index 0; later ones start at 1 because
                     // the lowest stake is still subscribed from the downward sweep. The loop ends
                     // once stopTime passes or goOn is cleared by a cancellation or the controller

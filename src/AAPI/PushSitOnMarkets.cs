@@ -227,9 +227,8 @@ namespace Scenarios.AAPI
                             {
                                 // Cancellation sets the same event as the controller's stop
                                 // callback, so either one ends the sit early. The registration is
-                                // not disposed, so the callback checks whether the handle is
-                                // already closed.
-                                token.Register(() =>
+                                // disposed when the sit ends, before the event is.
+                                using var registration = token.Register(() =>
                                 {
                                     if (!stopRequested.SafeWaitHandle.IsClosed)
                                     {
