@@ -1,7 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using OpenQA.Selenium;
 using Xunit;
 
 namespace Scenarios.Tests
@@ -40,6 +43,21 @@ namespace Scenarios.Tests
 		public void RequestBrisatoGEPWithoutActivityRateFailsConfigure()
 		{
 			Assert.False(ExchangeFixture.Run("Website.RequestBrisatoGEP", "rate=1000"));
+		}
+
+		[Fact]
+		public void ABrowserWhoseWindowIsAlreadyClosedIsStillQuitOnDispose()
+		{
+			var before = Process.GetProcessesByName("chromedriver").Select(p => p.Id).ToArray();
+			var scenario = ExchangeFixture.Create("Website.RequestBrisatoGEP");
+			var started = Process.GetProcessesByName("chromedriver").Where(p => !before.Contains(p.Id)).ToArray();
+			var driver = (IWebDriver)typeof(Website.WebDriver).GetProperty("webDriver", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scenario);
+
+			driver.Close();
+			((IDisposable)scenario).Dispose();
+
+			Assert.NotEmpty(started);
+			Assert.All(started, p => Assert.True(p.WaitForExit(5000)));
 		}
 
 		[Fact]

@@ -108,11 +108,18 @@ namespace Scenarios.Website
                     try
                     {
                         log.Debug(string.Format("{0} {1} Disposing WebDriver", Globals.ServerName, scenario));
-                        // Close shuts the window, then Quit ends the driver process; isDisposed is
-                        // set only if all steps succeed, so a failure allows a later retry.
-                        webDriver.Close();
-                        webDriver.Quit();
-                        webDriver.Dispose();
+                        // Close shuts the window, then Quit ends the driver process even when Close
+                        // fails; isDisposed is set only if all steps succeed, so a failure allows a
+                        // later retry.
+                        try
+                        {
+                            webDriver.Close();
+                        }
+                        finally
+                        {
+                            webDriver.Quit();
+                            webDriver.Dispose();
+                        }
                         log.Debug(string.Format("{0} {1} Disposed WebDriver", Globals.ServerName, scenario));
                         isDisposed = true;
                     }

@@ -50,8 +50,10 @@ namespace Scenarios.Website.WebsiteActions
                 {
                     var webActions = WebsiteActionFactory.Factory.ConstructScenario(container, actions).ToList();
 
-                    //configure each action
-                    webActions.ForEach(a => a.Configure(log, webdriverWrapper.WebDriver, parameters));
+                    //configure each action; when one fails to configure, none is performed
+                    var configured = true;
+                    webActions.ForEach(a => configured &= a.Configure(log, webdriverWrapper.WebDriver, parameters));
+                    if (!configured) return;
 
                     //perform each action
                     webActions.ForEach(a =>

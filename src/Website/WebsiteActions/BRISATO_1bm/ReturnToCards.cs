@@ -26,8 +26,9 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bm
             Thread.Sleep(1000);
             webdriver.FindElement(By.XPath("//a[@href='#todaysRacing']")).Click();
             Thread.Sleep(1000);
-            // The wait ends the action only once the card list is present again.
-            new WebDriverWait(webdriver, TimeSpan.FromSeconds(30)).Until(ExpectedConditions.ElementExists(By.Id("todaysRacing")));
+            // The wait ends the action only once the card list is shown again; the anchor's target
+            // may already be in the page.
+            new WebDriverWait(webdriver, TimeSpan.FromSeconds(30)).Until(ExpectedConditions.ElementIsVisible(By.Id("todaysRacing")));
         }
     }
 }
