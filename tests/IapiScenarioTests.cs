@@ -61,7 +61,7 @@ namespace Scenarios.Tests
 		}
 
 		[Fact]
-		public void GetProbablesRunsConcurrentlyWhileTheHostReinitialisesItsCache()
+		public async Task GetProbablesRunsConcurrentlyWhileTheHostReinitialisesItsCache()
 		{
 			using (var exchange = new ExchangeFixture())
 			{
@@ -69,15 +69,16 @@ namespace Scenarios.Tests
 				Action reInitialise = () => ((EventHandler)field.GetValue(null))?.Invoke(null, EventArgs.Empty);
 				var runs = Enumerable.Range(0, 8).Select(_ => Task.Run(() =>
 				{
-					for (var i = 0; i < 25; i++)
+					for (var i = 0; i < 50; i++)
 						ExchangeFixture.Run("IAPI.GetProbablesWithPoolIdsViaIAPI", "url=" + exchange.Url + "/iapi");
 				})).ToArray();
-				while (!Task.WaitAll(runs, 0))
+				while (!runs.All(r => r.IsCompleted))
 					reInitialise();
+				await Task.WhenAll(runs);
 				// Left empty, as the other GetProbables test expects.
 				reInitialise();
 
-				Assert.Equal(200, exchange.Calls.Count(c => c.Api == "GetProbables"));
+				Assert.Equal(400, exchange.Calls.Count(c => c.Api == "GetProbables"));
 			}
 		}
 
