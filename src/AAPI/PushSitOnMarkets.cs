@@ -230,12 +230,8 @@ namespace Scenarios.AAPI
                                 // disposed when the sit ends, before the event is.
                                 using var registration = token.Register(() =>
                                 {
-                                    if (!stopRequested.SafeWaitHandle.IsClosed)
-                                    {
-                                        log.InfoFormat("{0}: Aborting test", Id);
-                                        stopRequested.Set();
-                                    }
-                                    else { log.InfoFormat("{0}: stopRequested WaitHandle already disposed", Id); }
+                                    log.InfoFormat("{0}: Aborting test", Id);
+                                    stopRequested.Set();
                                 });
 
                                 // stop at the end of the sitTime if the ResetSignal is not received
