@@ -27,7 +27,7 @@ namespace Scenarios
     	/// The Specified flags are set so that both cancel options are always sent, even when they
     	/// are false. The stake change is sent as a delta in the given currency.
     	/// </summary>
-    	public static ChangeOrdersRequestOrderInfo ToSimpleIAPIUpdateOrderRequest(this APIItems changeOrderItem,string currency)
+    	public static ChangeOrdersRequestOrderInfo ToSimpleIAPIUpdateOrderRequest(this ChangeOrdersAPIItem changeOrderItem,string currency)
     	{
     		return new ChangeOrdersRequestOrderInfo
     		{

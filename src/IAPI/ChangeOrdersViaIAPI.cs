@@ -28,7 +28,7 @@ namespace Scenarios.IAPI
                 {
                     sessionToken=parameters.GetValue("sessionToken"), 
                     returnMatchInformation = false,
-                    orders = new []{ ChangeOrdersAPIItemExtensions.ToSimpleIAPIUpdateOrderRequest(APIItems.FromJson(parameters.GetValue("orderitem")),parameters.GetValue("currency"))}
+                    orders = new []{ ChangeOrdersAPIItem.FromJson(parameters.GetValue("orderitem")).ToSimpleIAPIUpdateOrderRequest(parameters.GetValue("currency"))}
                 });
             }
             catch (Exception ex)

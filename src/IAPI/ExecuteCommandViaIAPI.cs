@@ -60,11 +60,7 @@ namespace Scenarios.IAPI
             log.InfoFormat("{0}: Started {1}", Id, GetType().Name);
             if (token.IsCancellationRequested)
             {
-                log.InfoFormat("{0}: Cancelled {1}", new object[]
-                {
-                    this.Id,
-                    GetType().Name
-                });
+                log.InfoFormat("{0}: Cancelled {1}", Id, GetType().Name);
                 command.Dispose();
                 return;
             }

@@ -16,7 +16,7 @@ namespace Scenarios.IAPI
     public class GetMultipleBetDetailsViaIAPI : IRunnable
     {
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-        private GetMultipleBetDetailsCommand gmbd;
+        private GetMultipleBetDetailsCommand getMultipleBetDetails;
 
         public string Id { get; set; }
 
@@ -26,8 +26,8 @@ namespace Scenarios.IAPI
             {
                 // A missing or non-numeric "orderId" makes Convert.ToInt64 throw, which the catch
                 // turns into a false return.
-                gmbd = new GetMultipleBetDetailsCommand(parameters.GetValue("iapiurl"));
-                gmbd.SetRequestObject(new GetMultipleBetDetailsRequest()
+                getMultipleBetDetails = new GetMultipleBetDetailsCommand(parameters.GetValue("iapiurl"));
+                getMultipleBetDetails.SetRequestObject(new GetMultipleBetDetailsRequest()
                     {
                         sessionToken = parameters.GetValue("sessionToken"),
                         multipleBetId = Convert.ToInt64(parameters.GetValue("orderId")),
@@ -36,7 +36,7 @@ namespace Scenarios.IAPI
             catch (Exception ex)
             {
                 log.Error(Globals.ServerName + ": Parameter Format Error - Check Inputs", ex);
-                gmbd?.Dispose();
+                getMultipleBetDetails?.Dispose();
                 return false;
             }
 
@@ -55,17 +55,17 @@ namespace Scenarios.IAPI
                 log.InfoFormat("{0}: Cancelled {1}",
                                 Id,
                                 GetType().Name);
-                gmbd.Dispose();
+                getMultipleBetDetails.Dispose();
                 return;
             }
 
             // The command is disposed after one run, so Run needs a fresh Configure before running
             // again.
-            using (gmbd)
+            using (getMultipleBetDetails)
             {
                 try
                 {
-                    gmbd.Execute();
+                    getMultipleBetDetails.Execute();
                 }
                 catch (Exception ex)
                 {

@@ -170,9 +170,9 @@ namespace Scenarios.IAPI
             // ListCards; the last writer wins.
             lock (syncLock) if (lastCardId.HasValue) return lastCardId.Value;
 
-            using (ListCardsCommandV2 lastCard = new ListCardsCommandV2(url))
+            using (ListCardsCommandV2 listCards = new ListCardsCommandV2(url))
             {
-                lastCard
+                listCards
                     .SetRequestObject(new CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.ListCards.V2.ListCardsRequest()
                     {
                         integrationPartnerId = 1,
@@ -181,20 +181,20 @@ namespace Scenarios.IAPI
                     .Execute();
 
                 // An empty list or a first card with raceId 0 is treated as a bad response.
-                if (lastCard.Response == null || lastCard.Response.cards == null || lastCard.Response.cards.Length == 0 || lastCard.Response.cards.First().raceId == 0)
+                if (listCards.Response == null || listCards.Response.cards == null || listCards.Response.cards.Length == 0 || listCards.Response.cards.First().raceId == 0)
                     throw new Exception("Error in list cards response");
 
                 // Only cards dated today with raceStatus 1 count; of those, the one with the
                 // latest postTime is cached.
-                var Cards = lastCard.Response.cards.Where(card => (card.cardDate == DateTime.Today && card.raceStatus == 1))
+                var cards = listCards.Response.cards.Where(card => (card.cardDate == DateTime.Today && card.raceStatus == 1))
                                                             .Select(card => card)
                                                             .ToArray();
 
-                if (Cards.Count() == 0)
+                if (cards.Count() == 0)
                     throw new Exception("No cards available today");
 
 
-                lock(syncLock) return (lastCardId = Cards.OrderByDescending(a => a.postTime).First().cardId).Value;
+                lock(syncLock) return (lastCardId = cards.OrderByDescending(a => a.postTime).First().cardId).Value;
             }
         }
                 
@@ -204,26 +204,26 @@ namespace Scenarios.IAPI
             // ReInitialise.
             // The list is read and the race drawn under the lock, so a ReInitialise cannot null the
             // list first and no two runs draw from the shared random source at once.
-            List<CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.ListRaces.V2.Race> raceIds;
-            int randomRaceId;
+            List<CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.ListRaces.V2.Race> races;
+            int randomRaceIndex;
             lock (syncLock)
             {
                 if (listOfRaces == null) { listOfRaces = getCurrentRaces(url, cardId); }
 
-                raceIds = listOfRaces;
+                races = listOfRaces;
 
                 //Select a Random Race Id
-                randomRaceId = randomRace.Next(0, raceIds.Count());
+                randomRaceIndex = randomRace.Next(0, races.Count());
             }
 
-            log.Info(Globals.ServerName + ": Listing pools using RaceId = " + raceIds[randomRaceId].raceId);
+            log.Info(Globals.ServerName + ": Listing pools using RaceId = " + races[randomRaceIndex].raceId);
 
-            return raceIds[randomRaceId].raceId;
+            return races[randomRaceIndex].raceId;
         }
 
         private static List<CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.ListRaces.V2.Race> getCurrentRaces(string url, long cardId)
         {
-            List<CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.ListRaces.V2.Race> currentraces;
+            List<CALLETIX.CALLETIXIntegration.IAPI.ServiceLayer.APIs.ListRaces.V2.Race> currentRaces;
 
             using (ListRacesCommandV2 listRaces = new ListRacesCommandV2(url))
             {
@@ -239,9 +239,9 @@ namespace Scenarios.IAPI
                 if (listRaces.Response == null || listRaces.Response.races == null || listRaces.Response.races.Length == 0)
                     throw new Exception("Error in list races response");
 
-                currentraces = listRaces.Response.races.ToList();
+                currentRaces = listRaces.Response.races.ToList();
             }
-            return currentraces;
+            return currentRaces;
         }
 
         protected override long[] listPoolsIds(string url)

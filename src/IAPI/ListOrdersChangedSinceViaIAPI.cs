@@ -18,7 +18,7 @@ namespace Scenarios.IAPI
 		#region Data Members
 		private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-		private ListOrdersChangedSinceCommand locs;
+		private ListOrdersChangedSinceCommand listOrdersChangedSince;
 		#endregion
 
 		#region IRunnable Properties
@@ -40,8 +40,8 @@ namespace Scenarios.IAPI
 				const string orderItem = "orderitem";
 
 				var url = parameters.GetValue(iapiUrl);
-				this.locs = new ListOrdersChangedSinceCommand(url);
-				this.locs.SetRequestObject(new ListOrdersChangedSinceRequest
+				this.listOrdersChangedSince = new ListOrdersChangedSinceCommand(url);
+				this.listOrdersChangedSince.SetRequestObject(new ListOrdersChangedSinceRequest
 				{
 					sessionToken = parameters.GetValue(sessionTokenKey),
 					sequenceNumber = Convert.ToInt64(parameters.GetValue(orderItem))
@@ -50,7 +50,7 @@ namespace Scenarios.IAPI
 			catch (Exception e)
 			{
 				log.Error(Globals.ServerName + ": Parameter Format Error - Check Inputs", e);
-				this.locs?.Dispose();
+				this.listOrdersChangedSince?.Dispose();
 				return false;
 			}
 			return true;
@@ -62,12 +62,12 @@ namespace Scenarios.IAPI
 			if (token.IsCancellationRequested)
 			{
 				log.InfoFormat("{0}: Cancelled {1}", this.Id, this.GetType().Name);
-				this.locs.Dispose();
+				this.listOrdersChangedSince.Dispose();
 				return;
 			}
 
 			// The command is disposed after one run, so each instance supports a single Run.
-			using (var command = this.locs)
+			using (var command = this.listOrdersChangedSince)
 			{
 				try
 				{

@@ -22,7 +22,7 @@ namespace Scenarios.IAPI
     {
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private PlaceMultipleBetsCommand rmbq;
+        private PlaceMultipleBetsCommand placeMultipleBets;
 
         public string Id { get; set; }
 
@@ -40,8 +40,8 @@ namespace Scenarios.IAPI
         {
             try
             {
-                rmbq = new PlaceMultipleBetsCommand(parameters.GetValue("iapiurl"));
-                rmbq.SetRequestObject(parse(parameters.GetValue("orderitem"), parameters.GetValue("sessionToken")));
+                placeMultipleBets = new PlaceMultipleBetsCommand(parameters.GetValue("iapiurl"));
+                placeMultipleBets.SetRequestObject(parse(parameters.GetValue("orderitem"), parameters.GetValue("sessionToken")));
             }
             catch (Exception ex)
             {
@@ -61,17 +61,17 @@ namespace Scenarios.IAPI
             if (token.IsCancellationRequested)
             {
                 log.InfoFormat("{0}: Cancelled {1}", Id, GetType().Name);
-                rmbq.Dispose();
+                placeMultipleBets.Dispose();
                 return;
             }
 
             // The using block disposes the command after this run, so Run works only once per
             // Configure.
-            using (var place = rmbq)
+            using (var place = placeMultipleBets)
             {
                 try
                 {
-                    rmbq.Execute();
+                    placeMultipleBets.Execute();
                 }
                 catch (Exception ex)
                 {

@@ -15,7 +15,7 @@ namespace Scenarios.IAPI
 			set;
 		}
 
-		RequestMultipleBetQuotationCommand pmb;
+		RequestMultipleBetQuotationCommand requestMultipleBetQuotation;
 
 		/// <summary>
 		/// Deserialises the quotation request from JSON and injects the session token.
@@ -33,10 +33,10 @@ namespace Scenarios.IAPI
 			{
 				// The global prefix is needed because the IAPI namespace inside Scenarios would
 				// otherwise hide IAPI.Director.
-				pmb = new global::IAPI.Director.RequestMultipleBetQuotationCommand(parameters.GetValue("iapiurl"));
+				requestMultipleBetQuotation = new global::IAPI.Director.RequestMultipleBetQuotationCommand(parameters.GetValue("iapiurl"));
 				// Any parse or lookup failure is caught below and reported as a configuration
 				// error.
-				pmb.SetRequestObject(parse(parameters.GetValue("orderitem"), parameters.GetValue("sessionToken")));
+				requestMultipleBetQuotation.SetRequestObject(parse(parameters.GetValue("orderitem"), parameters.GetValue("sessionToken")));
 			}
 			catch (Exception ex)
 			{
@@ -54,17 +54,17 @@ namespace Scenarios.IAPI
 			if (token.IsCancellationRequested)
 			{
 				log.InfoFormat("{0}: Cancelled {1}", Id, this.GetType().Name);
-				pmb.Dispose();
+				requestMultipleBetQuotation.Dispose();
 				return;
 			}
 
 			// The using block disposes the command after one run, so Run can only be called once
 			// per Configure.
-			using (global::IAPI.Director.RequestMultipleBetQuotationCommand c = pmb)
+			using (global::IAPI.Director.RequestMultipleBetQuotationCommand c = requestMultipleBetQuotation)
 			{
 				try
 				{
-					pmb.Execute();
+					requestMultipleBetQuotation.Execute();
 
 				}
 				catch (Exception ex)
