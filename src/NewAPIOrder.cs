@@ -48,7 +48,7 @@ namespace Scenarios
                 .SetExpectedSelectionResetCount(ExpectedSelectionResetCount)
                 .SetExpectedWithdrawalSequenceNumber(ExpectedWithdrawalSequenceNumber)
                 .SetExpiresAt(new DateTime(7000, 12, 31))
-                .SetKillType((byte)1)
+                .SetKillType(1)
                 .SetPolarity(Convert.ToByte(BackBet ? 1 : 2))
                 .SetPrice(Price)
                 .SetRestrictOrderToBroker(false)

@@ -85,7 +85,7 @@ namespace Scenarios.AAPI
                 {
                     connectionTimeoutMs = defaultConnectionTimeoutMs;
                 }
-                actionTimeoutMs = paramsDictionary.ContainsKey("actionTimeoutInSeconds")
+                actionTimeoutMs = paramsDictionary.ContainsKey(Constants.ActionTimeoutSeconds)
                     ? Convert.ToInt32(paramsDictionary[Constants.ActionTimeoutSeconds])*1000
                     : defaultActionTimeoutMs;
                 if (actionTimeoutMs <= 0)

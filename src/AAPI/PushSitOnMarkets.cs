@@ -85,8 +85,8 @@ namespace Scenarios.AAPI
                     {
                         // Ids are separated by '~'. Empty entries are dropped, so "1~~2~" gives
                         // {1, 2}, and a non-numeric entry throws and fails configuration.
-                        var array = p[Constants.MarketIds].Split('~');
-                        marketIds = array.Where(id => !String.IsNullOrWhiteSpace(id)).Select(id => Convert.ToInt64(id)).ToArray();
+                        var marketIdStrings = p[Constants.MarketIds].Split('~');
+                        marketIds = marketIdStrings.Where(id => !String.IsNullOrWhiteSpace(id)).Select(id => Convert.ToInt64(id)).ToArray();
                     }
 
                     subscribeToMarketInfo = p.ContainsKey(Constants.SubscribeToMarketInfo) && Convert.ToBoolean(p[Constants.SubscribeToMarketInfo]);

@@ -40,8 +40,8 @@ namespace Scenarios.RetailAPI
 		{
 			return new ExternalApi.Director.SecureService.SimpleOrderRequest
 			{
-				bettingType = (ExternalApi.Director.SecureService.BettingTypes)System.Enum.Parse(typeof(ExternalApi.Director.SecureService.BettingTypes), bettingType.ToString()),
-				buyOrSell = (ExternalApi.Director.SecureService.BuyOrSell)System.Enum.Parse(typeof(ExternalApi.Director.SecureService.BuyOrSell), buyOrSell.ToString()),
+				bettingType = (ExternalApi.Director.SecureService.BettingTypes)System.Enum.Parse(typeof(ExternalApi.Director.SecureService.BettingTypes), bettingType),
+				buyOrSell = (ExternalApi.Director.SecureService.BuyOrSell)System.Enum.Parse(typeof(ExternalApi.Director.SecureService.BuyOrSell), buyOrSell),
 				marketId = Convert.ToInt64(marketId),
 				odds = odds,
 				selectionId = Convert.ToInt64(selectionId),
