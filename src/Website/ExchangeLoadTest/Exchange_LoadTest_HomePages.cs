@@ -37,11 +37,11 @@ namespace Scenarios.Website.ExchangeLoadTest
                 Random rd = new Random();
 
                 // get a list of events from the string
-                List<string> eventlist = eventList.Split(',').ToList<string>();
+                List<string> eventlist = eventList.Split(',').ToList();
                 var _swTotal = new Stopwatch();
                 _swTotal.Start();
 
-                using (var webDriverInstance = WebDriverFactory.Create("Exchange_LoadTest_HomePages", false, 120, 10))
+                using (var webDriverInstance = WebDriverFactory.Create(scenario, false, 120, 10))
                 {
                     // if cookies are not added yet then add them - the site doesn't clear them once set
                     if (!webDriverInstance.WebDriver.Manage().Cookies.AllCookies.Contains(siteCookies[0]))

@@ -36,7 +36,6 @@ namespace Scenarios.Website.ExchangeLoadTest
         /// </summary>
         protected override void execute(CancellationToken token)
         {
-            var ws_id = Guid.NewGuid().ToString();
             try
             {
                 log.InfoFormat("{0} {1}: Starting", Globals.ServerName, username);
@@ -50,7 +49,7 @@ namespace Scenarios.Website.ExchangeLoadTest
                     {
                         // The browser is disposed at the end of every outer pass, so each session
                         // starts with an empty cookie jar.
-                        using (var wrappedInstance = WebDriverFactory.Create("Exchange_LoadTest_LeftNav", false, 120, 10))
+                        using (var wrappedInstance = WebDriverFactory.Create(scenario, false, 120, 10))
                         {
                             // Only the presence of the first site cookie is checked; both are
                             // added together, so siteCookies must hold at least two entries.
@@ -84,20 +83,20 @@ namespace Scenarios.Website.ExchangeLoadTest
                                 // The punter's tagged value is set through the service layer
                                 // before the browser login, so the site opens in the chosen
                                 // layout; a false result aborts this login attempt.
-                                var isAdded = Exchage_LoadTest_Utils.addPunterTaggedValue(username, password, iapiUrl, taggedValues);
+                                var isAdded = Exchange_LoadTest_Utils.addPunterTaggedValue(username, password, iapiUrl, taggedValues);
                                 if (!isAdded)
                                 {
                                     throw new Exception("Error adding addPunterTaggedValue");
                                 }
                                
                                 //login
-                                Exchage_LoadTest_Utils.logPunterIn(wrappedInstance, username, password, websiteUrl);
+                                wrappedInstance.logPunterIn(username, password, websiteUrl);
 
                                 //select body frame to find left nav elements
-                                Exchage_LoadTest_Utils.selectBodyFrame(wrappedInstance, username);
+                                wrappedInstance.selectBodyFrame(username);
 
                                 //select first event
-                                Exchage_LoadTest_Utils.selectLeftNavMainEvent(wrappedInstance, eventIds);
+                                wrappedInstance.selectLeftNavMainEvent(eventIds);
                             }
                             catch (Exception ex)
                             {
@@ -129,8 +128,7 @@ namespace Scenarios.Website.ExchangeLoadTest
                                         //final activity , keep repeating this
                                         //event tree and right panel might be already expanded from previous iterations
                                         var eventElements =
-                                            Exchage_LoadTest_Utils.selectSubEventList(wrappedInstance,
-                                                Exchage_LoadTest_Utils.getLastEventId(eventIds));
+                                            wrappedInstance.selectSubEventList(eventIds.getLastEventId());
                                         if (eventElements.Count == 0)
                                         {
                                             log.Info(string.Format("{0} {1} No sub events available on left nav",
@@ -153,15 +151,15 @@ namespace Scenarios.Website.ExchangeLoadTest
                                         log.Info(string.Format(
                                             "{0} {1} Successful click on event {2} under parent id {3} random index {4}",
                                             Globals.ServerName, username, eventElementName,
-                                            Exchage_LoadTest_Utils.getLastEventId(eventIds), eventIndex));
+                                            eventIds.getLastEventId(), eventIndex));
                                         // Fixed pauses give the right panel and markets time to
                                         // render before the next step.
                                         Thread.Sleep(2000);
-                                        Exchage_LoadTest_Utils.expandAllMarkets(wrappedInstance, username,
-                                            Exchage_LoadTest_Utils.getLastEventId(eventIds), eventElementName);
+                                        wrappedInstance.expandAllMarkets(username,
+                                            eventIds.getLastEventId(), eventElementName);
                                         Thread.Sleep(2000);
                                         //refresh prices
-                                        Exchage_LoadTest_Utils.clickRefreshButtons(wrappedInstance, username, eventElementName);
+                                        wrappedInstance.clickRefreshButtons(username, eventElementName);
                                     }
                                     catch (Exception innerEx)
                                     {

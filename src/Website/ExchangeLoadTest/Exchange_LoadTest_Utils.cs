@@ -19,11 +19,11 @@ namespace Scenarios.Website.ExchangeLoadTest
     /// on a missing element after its wait runs out, while the API helpers log and return false
     /// instead.
     /// </summary>
-    internal static class Exchage_LoadTest_Utils
+    internal static class Exchange_LoadTest_Utils
     {
         #region "Fields"
 
-        private static readonly ILog log = LogManager.GetLogger("Exchage_LoadTest_Utils");
+        private static readonly ILog log = LogManager.GetLogger("Exchange_LoadTest_Utils");
 
         #endregion
 
@@ -196,13 +196,13 @@ namespace Scenarios.Website.ExchangeLoadTest
         /// </summary>
         internal static List<IWebElement> selectSubEventList(this IWebDriverInstance webDriverInstance, string eventParentId)
         {
-            confirmEventTreeActive(webDriverInstance, eventParentId);
+            webDriverInstance.confirmEventTreeActive(eventParentId);
             return webDriverInstance.WebDriver.FindElements(By.XPath("//*[@class='gep-eventlistpane-content']/div[contains(@id, 'leftNavEvent_') and not(contains(@class, 'breadCrumb'))]/a/span")).ToList();
         }
 
         internal static void expandAllMarkets(this IWebDriverInstance webDriverInstance, string username, string eventParentId, string eventText)
         {
-            confirmEventTreeActive(webDriverInstance, eventParentId);
+            webDriverInstance.confirmEventTreeActive(eventParentId);
             // Only markets showing the closed icon are clicked, so markets already open stay open.
             if (webDriverInstance.WebDriver.FindElements(By.XPath("//*[@class='gep-pane-body']/div[@class='gep-market']/div[@class='gep-marketHeader']/a[@class='gep-expander']/div[@class='gep-icon gep-close']")).Count > 0)
             {

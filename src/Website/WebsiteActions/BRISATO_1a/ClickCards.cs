@@ -20,8 +20,8 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1a
 
         protected override void extractMyParameters(global::Common.NameValue[] parameters)
         {
-            ActivityRate = Convert.ToInt64(ServiceUtilities.NameValueExtensions.GetValue(parameters, "activityRate"));
-            Interval = Convert.ToInt64(ServiceUtilities.NameValueExtensions.GetValue(parameters, "interval"));
+            ActivityRate = Convert.ToInt64(parameters.GetValue("activityRate"));
+            Interval = Convert.ToInt64(parameters.GetValue("interval"));
         }
     }
 
@@ -75,16 +75,14 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1a
                     {
                         // Click on random card
                         var index = rnd.Next(0, cards.Count);
-                        var card = cards[index];
-
                         cards[index].Click();
                         Thread.Sleep(1000);
 
                         // Both helpers catch their own errors, so a failure there does not stop
                         // the pass.
-                        BRISATO_1a_Utils.performRaceChange(webdriver, myParameters.Username);
+                        webdriver.performRaceChange(myParameters.Username);
 
-                        BRISATO_1a_Utils.performPopUpWindow(webdriver, myParameters.Username);
+                        webdriver.performPopUpWindow(myParameters.Username);
 
                         // A missing bp-toptracks element throws here and the catch below logs it
                         // as a failed pass.

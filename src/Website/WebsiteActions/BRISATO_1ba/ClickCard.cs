@@ -24,7 +24,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1ba
         protected override void doAction(CancellationToken token)
         {
             // The card frame must exist within 20 seconds before the driver switches into it.
-            new WebDriverWait(webdriver, TimeSpan.FromSeconds(20)).Until<IWebElement>(ExpectedConditions.ElementExists(By.XPath("//*[@id='fragment']/iframe")));
+            new WebDriverWait(webdriver, TimeSpan.FromSeconds(20)).Until(ExpectedConditions.ElementExists(By.XPath("//*[@id='fragment']/iframe")));
             var anonCardFrame = webdriver.FindElement(By.XPath("//*[@id='fragment']/iframe"));
             webdriver.SwitchTo().Frame(anonCardFrame);
             Thread.Sleep(5000);

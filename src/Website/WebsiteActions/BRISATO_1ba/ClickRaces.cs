@@ -33,7 +33,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1ba
             }
 
             // The fixed seed of 23 makes every run pick the same sequence of race indices.
-            var mmt = new Random(23);
+            var rnd = new Random(23);
             
             var stopwatch = new Stopwatch();
             stopwatch.Start();
@@ -50,7 +50,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1ba
 
                     // Next(0, Count) has an exclusive upper bound, so sel always indexes a valid
                     // element of items.
-                    var sel = mmt.Next(0, items.Count);
+                    var sel = rnd.Next(0, items.Count);
 
                     //Click random race on cards
                     try

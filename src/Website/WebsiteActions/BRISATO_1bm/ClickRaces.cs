@@ -17,7 +17,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bm
 
         protected override void extractMyParameters(global::Common.NameValue[] parameters)
         {
-            ActivityRate = Convert.ToInt64(NameValueExtensions.GetValue(parameters, "activityRate"));
+            ActivityRate = Convert.ToInt64(parameters.GetValue("activityRate"));
         }
     }
 

@@ -12,7 +12,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bm
 
         protected override void extractMyParameters(global::Common.NameValue[] parameters)
         {
-            Password = NameValueExtensions.GetValue(parameters, "password");
+            Password = parameters.GetValue("password");
         }
     }
 

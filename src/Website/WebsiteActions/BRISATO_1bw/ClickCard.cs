@@ -12,7 +12,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bw
 
         protected override void extractMyParameters(global::Common.NameValue[] parameters)
         {
-            SelectedCard = NameValueExtensions.GetValue(parameters, "selectedCard").ToString();
+            SelectedCard = parameters.GetValue("selectedCard").ToString();
         }
     }
 

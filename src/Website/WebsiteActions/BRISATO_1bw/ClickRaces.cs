@@ -19,8 +19,8 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bw
 
         protected override void extractMyParameters(global::Common.NameValue[] parameters)
         {
-            ActivityRate = Convert.ToInt64(NameValueExtensions.GetValue(parameters, "activityRate"));
-            Interval = Convert.ToInt64(NameValueExtensions.GetValue(parameters, "interval"));
+            ActivityRate = Convert.ToInt64(parameters.GetValue("activityRate"));
+            Interval = Convert.ToInt64(parameters.GetValue("interval"));
         }
     }
 
@@ -52,7 +52,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bw
             }
 
             // The fixed seed 23 gives every user the same click sequence on each run.
-            var mmt = new Random(23);
+            var rnd = new Random(23);
 
             var stopwatch = new Stopwatch();
             stopwatch.Start();
@@ -66,7 +66,7 @@ namespace Scenarios.Website.WebsiteActions.BRISATO_1bw
                 try
                 {
                     // The upper bound is exclusive, so sel stays inside items.
-                    var sel = mmt.Next(0, items.Count);
+                    var sel = rnd.Next(0, items.Count);
 
                     //Click random race on cards
                     try
